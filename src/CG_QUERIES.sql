@@ -1,0 +1,8 @@
+-- Stored queries that OracleDAL.FindQueryInDB reads: one row a query, keyed by the DAL's class name.
+CREATE TABLE CG_QUERIES
+(
+	DALMODULE VARCHAR2(100) NOT NULL,
+	QUERYNAME VARCHAR2(100) NOT NULL,
+	QUERY VARCHAR2(4000) NOT NULL,
+	PRIMARY KEY (DALMODULE, QUERYNAME)
+);
