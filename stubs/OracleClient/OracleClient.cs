@@ -226,7 +226,6 @@ namespace System.Data.OracleClient
 			return this.Add(new OracleParameter(parameterName, oracleType));
 		}
 
-		public new OracleParameter this[int index] { get { return this.items[index]; } }
 		public override int Count { get { return this.items.Count; } }
 		public override object SyncRoot { get { return ((ICollection) this.items).SyncRoot; } }
 
