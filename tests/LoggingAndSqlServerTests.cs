@@ -15,7 +15,7 @@ namespace RallaTor.DAL.Tests
 		public void LogsOneFilePerNameFromManyThreads()
 		{
 			new OracleDAL();
-			string name = "L" + Guid.NewGuid().ToString("N");
+			string name = OracleDALTests.NewName("L");
 			Parallel.For(0, 200, delegate(int i) { OracleDAL.EventLog.WriteLog(name, "line " + i); });
 			Assert.Equal(200, File.ReadAllLines(Path.Combine(OracleDAL.ExeLogDir, name + ".log")).Length);
 			try

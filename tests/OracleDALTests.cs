@@ -81,7 +81,7 @@ namespace RallaTor.DAL.Tests
 			}
 		}
 
-		static string NewName(string prefix)
+		internal static string NewName(string prefix)
 		{
 			return prefix + Guid.NewGuid().ToString("N");
 		}
