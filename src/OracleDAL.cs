@@ -107,7 +107,7 @@ namespace RallaTor.DAL
 		{
 			try
 			{
-				return Registry.LocalMachine.OpenSubKey(@"Software\Telbefen", true).GetValue("DalPath", Application.StartupPath + @"\").ToString();
+				return Registry.LocalMachine.OpenSubKey(@"Software\Telbefen").GetValue("DalPath", Application.StartupPath + @"\").ToString();
 			}
 			catch
 			{
@@ -216,8 +216,13 @@ namespace RallaTor.DAL
 		public void Rollback()
 		{
 			// A rollback at an inner level only lowers the counter; the transaction is undone only
-			// when the level returns to zero, so inner work stays pending until then.
-			if (--transactionLevel == 0 && activeTrans != null)
+			// when the level returns to zero, so inner work stays pending until then. The level is
+			// not lowered below zero, as when opening the connection or the commit itself failed.
+			if (transactionLevel > 0)
+			{
+				transactionLevel--;
+			}
+			if (transactionLevel == 0 && activeTrans != null)
 			{
 				OracleConnection conn = activeTrans.Connection;
 				activeTrans.Rollback();
@@ -237,8 +242,10 @@ namespace RallaTor.DAL
 		{
 			OracleDataAdapter oraAdp = (OracleDataAdapter) adp;
 
+			oraAdp.RowUpdating -= new OracleRowUpdatingEventHandler(oraAdp_RowUpdating);
 			oraAdp.RowUpdating += new OracleRowUpdatingEventHandler(oraAdp_RowUpdating);
 			
+			oraAdp.RowUpdated -= new OracleRowUpdatedEventHandler(oraAdp_RowUpdated);
 			oraAdp.RowUpdated += new OracleRowUpdatedEventHandler(oraAdp_RowUpdated);
 
 			try 

@@ -131,6 +131,14 @@ namespace RallaTor.DAL.Tests
 			Assert.Equal(ConnectionState.Closed, dal.Connection.State);
 			Assert.Throws<Exception>(delegate { dal.ExecuteScalar("SELECT " + column + " FROM T_BAD", true); });
 			Assert.Equal(ConnectionState.Closed, dal.Connection.State);
+			string good = dal.Connection.ConnectionString;
+			dal.Connection.ConnectionString = good.Replace("port=3307", "port=1");
+			Assert.Throws<Exception>(delegate { dal.ExecuteNonQuery("INSERT INTO T_BAD (ID) VALUES (1)"); });
+			dal.Connection.ConnectionString = good;
+			dal.BeginTransaction();
+			dal.ExecuteNonQuery("INSERT INTO T_BAD (ID) VALUES (1)");
+			dal.Rollback();
+			Assert.Equal(0L, Count("T_BAD"));
 		}
 
 		[Fact]
