@@ -135,7 +135,7 @@ namespace RallaTor.DAL
 		{
 			get
 			{
-				return (IDbCommand) adpSelect.SelectCommand;
+				return adpSelect.SelectCommand;
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace RallaTor.DAL
 		{
 			get
 			{
-				return (IDbConnection) cnn;
+				return cnn;
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace RallaTor.DAL
 		{
 			get
 			{
-				return (IDataAdapter) adpSelect;
+				return adpSelect;
 			}
 		}
 
@@ -478,7 +478,7 @@ namespace RallaTor.DAL
 						// GetByDataSetTable throws when the table is not mapped, which is used to
 						// skip to the next adapter.
 						adp.TableMappings.GetByDataSetTable(pTableName); // to use an exception
-						return (IDataAdapter) adp;
+						return adp;
 					}
 					catch (Exception e)
 					{
